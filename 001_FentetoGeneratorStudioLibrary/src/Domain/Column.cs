@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using NHibernate;
-using Castle.ActiveRecord.Queries;
 using NHibernate.Criterion;
 using log4net;
 

@@ -6,7 +6,6 @@ using System.Data.Common;
 using System.Data.SqlClient;
 using System.Collections;
 using NHibernate;
-using Castle.ActiveRecord.Queries;
 using NHibernate.Criterion;
 using System.Xml.Serialization;
 using log4net;

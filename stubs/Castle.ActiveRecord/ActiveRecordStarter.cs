@@ -1,0 +1,158 @@
+// Stand-in for Castle ActiveRecord's starter and mediator, which no registry here serves.
+// Initialize writes an NHibernate mapping for every [ActiveRecord] class from its attributes and
+// builds the session factory from the properties given for typeof(ActiveRecordBase).
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Security;
+using System.Text;
+using Castle.ActiveRecord.Framework;
+using NHibernate;
+using NHibernate.Cfg;
+
+namespace Castle.ActiveRecord
+{
+    public static class ActiveRecordStarter
+    {
+        private static ISessionFactory _SessionFactory;
+
+        public static bool IsInitialized
+        {
+            get { return _SessionFactory != null; }
+        }
+
+        internal static ISessionFactory SessionFactory
+        {
+            get
+            {
+                if (_SessionFactory == null)
+                {
+                    throw new InvalidOperationException("ActiveRecord has not been initialized.");
+                }
+
+                return _SessionFactory;
+            }
+        }
+
+        public static void Initialize(Assembly assembly, IConfigurationSource source)
+        {
+            Configuration configuration = new Configuration();
+
+            foreach (KeyValuePair<string, string> property in source.GetProperties(typeof(ActiveRecordBase)))
+            {
+                configuration.SetProperty(property.Key, property.Value);
+            }
+
+            foreach (Type type in assembly.GetTypes())
+            {
+                ActiveRecordAttribute record = (ActiveRecordAttribute) Attribute.GetCustomAttribute(type, typeof(ActiveRecordAttribute));
+
+                if (record != null)
+                {
+                    configuration.AddXml(GetMapping(type, record));
+                }
+            }
+
+            _SessionFactory = configuration.BuildSessionFactory();
+        }
+
+        /// <summary>
+        /// One class element: the assigned key, then each mapped property and field. Value types
+        /// go through DefaultForNullType so that a NULL cell loads as the type's default.
+        /// </summary>
+        private static string GetMapping(Type type, ActiveRecordAttribute record)
+        {
+            StringBuilder xml = new StringBuilder();
+            xml.Append("<hibernate-mapping xmlns=\"urn:nhibernate-mapping-2.2\">");
+            xml.AppendFormat("<class name=\"{0}\" table=\"{1}\" lazy=\"false\"", Escape(type.AssemblyQualifiedName), Escape(record.Table));
+
+            if (!string.IsNullOrEmpty(record.Where))
+            {
+                xml.AppendFormat(" where=\"{0}\"", Escape(record.Where));
+            }
+
+            xml.Append(">");
+
+            BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+            foreach (PropertyInfo property in type.GetProperties(flags))
+            {
+                PrimaryKeyAttribute key = (PrimaryKeyAttribute) Attribute.GetCustomAttribute(property, typeof(PrimaryKeyAttribute));
+
+                if (key != null)
+                {
+                    xml.AppendFormat("<id name=\"{0}\" column=\"{1}\"><generator class=\"assigned\"/></id>", property.Name, Escape(key.Column ?? property.Name));
+                }
+            }
+
+            foreach (PropertyInfo property in type.GetProperties(flags))
+            {
+                PropertyAttribute mapped = (PropertyAttribute) Attribute.GetCustomAttribute(property, typeof(PropertyAttribute));
+
+                if (mapped != null)
+                {
+                    AppendProperty(xml, property.Name, mapped.Column ?? property.Name, property.PropertyType, "property");
+                }
+            }
+
+            foreach (FieldInfo field in type.GetFields(flags))
+            {
+                FieldAttribute mapped = (FieldAttribute) Attribute.GetCustomAttribute(field, typeof(FieldAttribute));
+
+                if (mapped != null)
+                {
+                    AppendProperty(xml, field.Name, mapped.Column, field.FieldType, "field");
+                }
+            }
+
+            xml.Append("</class></hibernate-mapping>");
+            return xml.ToString();
+        }
+
+        private static void AppendProperty(StringBuilder xml, string name, string column, Type type, string access)
+        {
+            xml.AppendFormat("<property name=\"{0}\" column=\"{1}\" access=\"{2}\"", name, Escape(column), access);
+
+            if (type.IsValueType)
+            {
+                xml.AppendFormat("><type name=\"{0}\"><param name=\"type\">{1}</param></type></property>",
+                    Escape(typeof(DefaultForNullType).AssemblyQualifiedName), Escape(type.AssemblyQualifiedName));
+            }
+            else
+            {
+                xml.Append("/>");
+            }
+        }
+
+        private static string Escape(string text)
+        {
+            return SecurityElement.Escape(text);
+        }
+    }
+
+    public interface ISessionFactoryHolder
+    {
+        ISession CreateSession(Type type);
+    }
+
+    public static class ActiveRecordMediator
+    {
+        private class SessionFactoryHolder : ISessionFactoryHolder
+        {
+            /// <summary>
+            /// A new open session on the database; the caller closes it.
+            /// </summary>
+            public ISession CreateSession(Type type)
+            {
+                return ActiveRecordStarter.SessionFactory.OpenSession();
+            }
+        }
+
+        private static readonly ISessionFactoryHolder _Holder = new SessionFactoryHolder();
+
+        public static ISessionFactoryHolder GetSessionFactoryHolder()
+        {
+            return _Holder;
+        }
+    }
+}
