@@ -7,6 +7,7 @@ using Fenteto.GeneratorStudio.Library.Events;
 using Fenteto.GeneratorStudio.Library.Generator;
 using Fenteto.GeneratorStudio.UI.UserControls;
 using Microsoft.Data.ConnectionUI;
+using Fenteto.GeneratorStudio.UI.Forms;
 
 namespace Fenteto.GeneratorStudio.UI
 {
@@ -122,6 +123,9 @@ namespace Fenteto.GeneratorStudio.UI
 			// 
 			// mainStatusStrip
 			// 
+			this.mainStatusStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.statusToolStripLabel,
+            this.mainProgressBar});
 			this.mainStatusStrip.Location = new System.Drawing.Point(0, 583);
 			this.mainStatusStrip.Name = "mainStatusStrip";
 			this.mainStatusStrip.Size = new System.Drawing.Size(853, 22);
