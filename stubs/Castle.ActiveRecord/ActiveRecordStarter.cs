@@ -38,6 +38,10 @@ namespace Castle.ActiveRecord
         {
             Configuration configuration = new Configuration();
 
+            // The mappings quote nothing, so NHibernate need not ask the database for its reserved
+            // words while the factory is built.
+            configuration.SetProperty("hbm2ddl.keywords", "none");
+
             foreach (KeyValuePair<string, string> property in source.GetProperties(typeof(ActiveRecordBase)))
             {
                 configuration.SetProperty(property.Key, property.Value);
