@@ -59,8 +59,12 @@ namespace Fenteto.GeneratorStudio.Library.Domain
             }
         }
 
+        /// <summary>
+        /// Drops the cached tables, so that the next read of Tables fetches them anew.
+        /// </summary>
         public void Refresh()
         {
+            _Tables = null;
         }
         
         public void Dispose()

@@ -52,16 +52,16 @@ namespace Fenteto.GeneratorStudio.Library.Generator
 
             foreach (TemplateFile template in project.TemplateFiles)
             {
-                // Strips "\Title.dgt" from the stored path to get the folder, and skips duplicates
+                // Strips the separator and "Title.dgt" from the stored path to get the folder, and skips duplicates
                 // so each folder is searched once.
-                if (!templatePaths.Contains((template.Path.Replace("\\" + template.Title + ".dgt", ""))))
-                    templatePaths.Add((template.Path.Replace("\\" + template.Title + ".dgt", "")));
+                if (!templatePaths.Contains((template.Path.Replace(Path.DirectorySeparatorChar + template.Title + ".dgt", ""))))
+                    templatePaths.Add((template.Path.Replace(Path.DirectorySeparatorChar + template.Title + ".dgt", "")));
             }
 
             // The application's own Templates folder is searched last, after every project
             // template folder.
-            if (!templatePaths.Contains(ApplicationDirectory + "\\Templates"))
-                templatePaths.Add(ApplicationDirectory + "\\Templates");
+            if (!templatePaths.Contains(Path.Combine(ApplicationDirectory, "Templates")))
+                templatePaths.Add(Path.Combine(ApplicationDirectory, "Templates"));
 
             props.AddProperty("file.resource.loader.path", new System.Collections.ArrayList(templatePaths));
             engine.Init(props);
@@ -126,11 +126,11 @@ namespace Fenteto.GeneratorStudio.Library.Generator
 						if (!CanWriteThisFile("", "", ""))
 							return;
 
-						if (!Directory.Exists(_project.OutputPath + "\\" + template.Title))
-							Directory.CreateDirectory(_project.OutputPath + "\\" + template.Title);
+						if (!Directory.Exists(Path.Combine(_project.OutputPath, template.Title)))
+							Directory.CreateDirectory(Path.Combine(_project.OutputPath, template.Title));
 
 						// Overwrites any existing file of the same name in the template's folder.
-						var w = new StreamWriter(_project.OutputPath + "\\" + template.Title + "\\" + outputFileName);
+						var w = new StreamWriter(Path.Combine(_project.OutputPath, template.Title, outputFileName));
 					
 						try
 						{

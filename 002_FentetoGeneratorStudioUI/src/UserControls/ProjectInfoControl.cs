@@ -100,7 +100,7 @@ namespace Fenteto.GeneratorStudio.UI.UserControls
             // Templates come from a Templates folder next to the executing assembly, top level
             // only. If the folder is missing, only the project's templates are listed.
             String startupPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            String rootPath = startupPath + "\\Templates";
+            String rootPath = Path.Combine(startupPath, "Templates");
 
             if (Directory.Exists(rootPath))
             {
@@ -110,7 +110,7 @@ namespace Fenteto.GeneratorStudio.UI.UserControls
                     TemplateFile templateFile = new TemplateFile();
                     // The title is the file name without folder or extension, e.g.
                     // "...\Templates\Orders.dgt" gives "Orders".
-                    templateFile.Title = filePath.Substring(0, filePath.IndexOf(".dgt", StringComparison.InvariantCultureIgnoreCase)).Replace(rootPath + "\\", "");
+                    templateFile.Title = filePath.Substring(0, filePath.IndexOf(".dgt", StringComparison.InvariantCultureIgnoreCase)).Replace(rootPath + Path.DirectorySeparatorChar, "");
                     templateFile.Path = filePath;
                     this.templateListBox.Items.Add(templateFile);
                     _displayedTemplates.Add(templateFile.Title);
