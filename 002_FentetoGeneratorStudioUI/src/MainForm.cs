@@ -665,6 +665,10 @@ namespace Fenteto.GeneratorStudio.UI
             // Do not generate if no db is bound
             if (_Project != null && _Project.Tables.Count > 0)
             {
+                // Pending panel edits must reach _Project before the output path is checked and
+                // before the worker thread starts reading it.
+                UpdateProject(true);
+
                 // Need to ensure the output path is filled in and that it exists
                 if (String.IsNullOrEmpty(_Project.OutputPath))
                 {
@@ -677,9 +681,6 @@ namespace Fenteto.GeneratorStudio.UI
                     return;
                 }
 
-                // Pending panel edits must reach _Project before the worker thread starts reading
-                // it.
-                UpdateProject(true);
                 generateBackgrounWorkerThread.RunWorkerAsync(generateAll);
             }
         }

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Fenteto.GeneratorStudio.Library;
 using Fenteto.GeneratorStudio.Library.Domain;
+using Fenteto.GeneratorStudio.Library.Events;
 using SqlServer;
 using Xunit;
 
@@ -93,6 +94,17 @@ namespace Fenteto.GeneratorStudio.Tests
                 connection.Open();
                 command.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>
+        /// Disposes a main window and detaches it from the static status event, which the program
+        /// itself never needs since it has one window for its life.
+        /// </summary>
+        public static void Dispose(Fenteto.GeneratorStudio.UI.MainForm form)
+        {
+            GlobalEvents.StatusEvent -= (EventHandler<StatusEventArgs>) Delegate.CreateDelegate(typeof(EventHandler<StatusEventArgs>), form, "GlobalEvents_StatusEvent");
+            form.Saved = true;
+            form.Dispose();
         }
 
         public static T Field<T>(object owner, string name)

@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows.Forms;
 using Fenteto.GeneratorStudio.UI;
 using Xunit;
@@ -12,27 +11,27 @@ namespace Fenteto.GeneratorStudio.Tests
     /// </summary>
     public class WindowTests
     {
-        internal static T Field<T>(object owner, string name)
-        {
-            return (T) owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-        }
-
         [Fact]
         public void MainWindowOpensWithItsProjectTreeEmptyAndDisabled()
         {
-            using (MainForm form = new MainForm(string.Empty))
+            MainForm form = new MainForm(string.Empty);
+            try
             {
                 form.Show();
                 Application.DoEvents();
 
-                TreeView tree = Field<TreeView>(form, "projectTreeView");
+                TreeView tree = TestDatabase.Field<TreeView>(form, "projectTreeView");
                 Assert.False(tree.Enabled);
                 Assert.Equal("Project", tree.Nodes[0].Text);
                 Assert.Empty(tree.Nodes[0].Nodes);
                 Assert.Equal(new[] { "&File", "Refresh", "Generate", "&Help" },
                     new[] { form.MainMenuStrip.Items[0].Text, form.MainMenuStrip.Items[1].Text, form.MainMenuStrip.Items[2].Text, form.MainMenuStrip.Items[3].Text });
-                Assert.Equal("Ready.", Field<ToolStripStatusLabel>(form, "statusToolStripLabel").Text);
+                Assert.Equal("Ready.", TestDatabase.Field<ToolStripStatusLabel>(form, "statusToolStripLabel").Text);
                 Assert.True(form.Saved);
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
             }
         }
 
@@ -44,8 +43,8 @@ namespace Fenteto.GeneratorStudio.Tests
                 form.Show();
                 Application.DoEvents();
 
-                Assert.NotNull(Field<PictureBox>(form, "pictureBox1").Image);
-                Assert.NotNull(Field<PictureBox>(form, "pictureBox2").Image);
+                Assert.NotNull(TestDatabase.Field<PictureBox>(form, "pictureBox1").Image);
+                Assert.NotNull(TestDatabase.Field<PictureBox>(form, "pictureBox2").Image);
             }
         }
     }

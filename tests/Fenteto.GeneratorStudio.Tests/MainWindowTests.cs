@@ -1,0 +1,279 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Fenteto.GeneratorStudio.Library.Domain;
+using Fenteto.GeneratorStudio.UI;
+using Fenteto.GeneratorStudio.UI.Forms;
+using Fenteto.GeneratorStudio.UI.UserControls;
+using Xunit;
+
+namespace Fenteto.GeneratorStudio.Tests
+{
+    /// <summary>
+    /// The main window on a project, driven through its tree, panels and menus.
+    /// </summary>
+    public class MainWindowTests
+    {
+        private static MainForm Open(string fileName)
+        {
+            MainForm form = new MainForm(fileName);
+            form.Show();
+            TestDatabase.Pump(() => Tree(form).Enabled);
+            return form;
+        }
+
+        private static string SaveNewProject()
+        {
+            Project project = TestDatabase.NewProject();
+            string fileName = Path.Combine(project.OutputPath, "shop.dgs");
+            Project.SaveProject(project, fileName);
+            return fileName;
+        }
+
+        private static TreeView Tree(MainForm form)
+        {
+            return TestDatabase.Field<TreeView>(form, "projectTreeView");
+        }
+
+        private static TreeNode Node(MainForm form, string name)
+        {
+            return Tree(form).Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+        }
+
+        private static T Panel<T>(MainForm form) where T : Control
+        {
+            return (T) TestDatabase.Field<Panel>(form, "informationPanel").Controls[0];
+        }
+
+        private static ToolStripMenuItem Menu(MainForm form, string name)
+        {
+            return TestDatabase.Field<ToolStripMenuItem>(form, name);
+        }
+
+        [Fact]
+        public void OpeningAProjectFileFillsTheTreeAndShowsTheProjectPanel()
+        {
+            string fileName = SaveNewProject();
+            MainForm form = Open(fileName);
+            try
+            {
+                TreeNode root = Tree(form).Nodes[0];
+                Assert.Equal("Shop", root.Text);
+                Assert.Equal(TestDatabase.Tables, root.Nodes.Cast<TreeNode>().Select(n => n.Text).Where(TestDatabase.Tables.Contains).ToArray());
+                Assert.Equal(2, Node(form, "BigOrders").ImageIndex);
+                Assert.Equal("Fenteto Generator Studio - " + fileName, form.Text);
+
+                CheckedListBox templates = TestDatabase.Field<CheckedListBox>(Panel<ProjectInfoControl>(form), "templateListBox");
+                Assert.Equal(new[] { "Entity" }, templates.CheckedItems.Cast<object>().Select(t => t.ToString()).ToArray());
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void ProjectPanelEditsGoBackIntoTheProjectWhenTheSelectionMoves()
+        {
+            MainForm form = Open(SaveNewProject());
+            try
+            {
+                ProjectInfoControl panel = Panel<ProjectInfoControl>(form);
+                TestDatabase.Field<TextBox>(panel, "solutionNamespaceTextBox").Text = "Store";
+                TestDatabase.Field<CheckBox>(panel, "allSelectedCheckBox").Checked = true;
+                TestDatabase.Field<CheckedListBox>(panel, "templateListBox").SetItemChecked(0, false);
+
+                Tree(form).SelectedNode = Node(form, "Orders");
+
+                Project project = (Project) Tree(form).Nodes[0].Tag;
+                Assert.Equal("Store", project.SolutionNameSpace);
+                Assert.Equal("Store", Tree(form).Nodes[0].Text);
+                Assert.True(project.AllSelected && Tree(form).Nodes[0].Checked);
+                Assert.Empty(project.TemplateFiles);
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void TablePanelShowsTheTableAndItsParentAndChildTables()
+        {
+            MainForm form = Open(SaveNewProject());
+            try
+            {
+                Tree(form).SelectedNode = Node(form, "Orders");
+
+                TableInfoControl panel = Panel<TableInfoControl>(form);
+                CheckedListBox parents = TestDatabase.Field<CheckedListBox>(panel, "lstParentTables");
+                CheckedListBox children = TestDatabase.Field<CheckedListBox>(panel, "lstChildTables");
+                Assert.Equal("Orders", TestDatabase.Field<TextBox>(panel, "lblTableName").Text);
+                Assert.Equal("False", TestDatabase.Field<TextBox>(panel, "txtIsView").Text);
+                Assert.Equal("Never", TestDatabase.Field<TextBox>(panel, "txtGenDate").Text);
+                Assert.Equal(new[] { "Orders - [Orders.CustomerId = Customers.Id]" }, parents.Items.Cast<object>().Select(i => i.ToString()).ToArray());
+                Assert.Equal(new[] { "Orders - [Orders.Id = OrderLines.OrderId]" }, children.Items.Cast<object>().Select(i => i.ToString()).ToArray());
+
+                TestDatabase.Field<CheckBox>(panel, "chkCheckAll").Checked = true;
+                TestDatabase.Field<CheckBox>(panel, "chkActive").Checked = true;
+                Tree(form).SelectedNode = Node(form, "Customers");
+
+                Table orders = (Table) Node(form, "Orders").Tag;
+                Assert.True(orders.Settings.Active && Node(form, "Orders").Checked);
+                Assert.True(orders.ParentTables[0].IsActive && orders.ChildTables[0].IsActive);
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void CheckingTablesMarksThemActiveAndTheProjectNodeChecksThemAll()
+        {
+            MainForm form = Open(SaveNewProject());
+            try
+            {
+                Node(form, "Orders").Checked = true;
+                Assert.True(((Table) Node(form, "Orders").Tag).Settings.Active);
+                Assert.False(form.Saved);
+
+                Tree(form).Nodes[0].Checked = true;
+                Assert.True(((Project) Tree(form).Nodes[0].Tag).AllSelected);
+                Assert.All(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => Assert.True(n.Checked && ((Table) n.Tag).Settings.Active));
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void SaveWritesTheProjectFile()
+        {
+            string fileName = SaveNewProject();
+            MainForm form = Open(fileName);
+            try
+            {
+                TestDatabase.Field<TextBox>(Panel<ProjectInfoControl>(form), "projectNamespaceTextBox").Text = "Store.Domain";
+                Node(form, "Orders").Checked = true;
+
+                Menu(form, "saveToolStripMenuItem").PerformClick();
+
+                Assert.True(form.Saved);
+                Assert.Equal("Fenteto Generator Studio - " + fileName, form.Text);
+                Assert.Equal("Store.Domain", Project.LoadProject(fileName).ProjectNameSpace);
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void RefreshShowsATableCreatedAfterTheProjectWasOpened()
+        {
+            MainForm form = Open(SaveNewProject());
+            try
+            {
+                TestDatabase.Execute("CREATE TABLE [dbo].[LateArrivals] ([Id] int NOT NULL PRIMARY KEY)");
+                Assert.DoesNotContain(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "LateArrivals");
+
+                Menu(form, "refreshToolStripMenuItem").PerformClick();
+
+                Assert.Contains(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "LateArrivals");
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void GenerateChecksTheOutputPathThenWritesTheCheckedTables()
+        {
+            MainForm form = Open(SaveNewProject());
+            try
+            {
+                TextBox outputPath = TestDatabase.Field<TextBox>(Panel<ProjectInfoControl>(form), "outputPathTextBox");
+                string folder = outputPath.Text;
+                ToolStripMenuItem generate = Menu(form, "generateToolStripMenuItem");
+
+                outputPath.Text = "";
+                Assert.Equal(new[] { "Please enter an output path for the generated code." },
+                    TestDatabase.AnswerDialogs(form, generate.PerformClick, (dialog, text) => TestDatabase.Click(dialog, "OK")));
+                outputPath.Text = Path.Combine(folder, "missing");
+                Assert.Equal(new[] { "Please ensure that the output directory exists." },
+                    TestDatabase.AnswerDialogs(form, generate.PerformClick, (dialog, text) => TestDatabase.Click(dialog, "OK")));
+
+                outputPath.Text = folder;
+                Node(form, "Customers").Checked = true;
+                bool completed = false;
+                TestDatabase.AnswerDialogs(form, () =>
+                {
+                    generate.PerformClick();
+                    TestDatabase.Pump(() => completed);
+                }, (dialog, text) => completed = text == "Completed generating." && TestDatabase.Click(dialog, "OK"));
+
+                Assert.Equal(new[] { "Customers.cs" }, Directory.GetFiles(Path.Combine(folder, "Entity")).Select(Path.GetFileName).ToArray());
+                Assert.Equal("Ready.", TestDatabase.Field<ToolStripStatusLabel>(form, "statusToolStripLabel").Text);
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void NewAsksForAConnectionAndListsItsTables()
+        {
+            MainForm form = Open(SaveNewProject());
+            try
+            {
+                string port = TestDatabase.ConnectionString.Split(',', ';')[1];
+                TestDatabase.AnswerDialogs(form, Menu(form, "newToolStripMenuItem").PerformClick, (dialog, text) =>
+                {
+                    if (dialog is SQLConnectionDialog)
+                    {
+                        dialog.Controls.Find("ServernameTextBox", true)[0].Text = "127.0.0.1," + port;
+                        dialog.Controls.Find("UsernameTextBox", true)[0].Text = "tester";
+                        dialog.Controls.Find("PasswordTextBox", true)[0].Text = "secret";
+                        return TestDatabase.Click(dialog, "OK");
+                    }
+
+                    return TestDatabase.Click(dialog, "Yes");
+                });
+
+                Assert.EndsWith("New Tempate *", form.Text);
+                Assert.Equal("Namespace", Tree(form).Nodes[0].Text);
+                Assert.Equal("Data Source=127.0.0.1," + port + ";User ID=tester;Password=secret", ((Project) Tree(form).Nodes[0].Tag).ConnectionString);
+                Assert.Equal(TestDatabase.Tables, Tree(form).Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).Where(TestDatabase.Tables.Contains).ToArray());
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+
+        [Fact]
+        public void ClosingWithUnsavedChangesAsksFirst()
+        {
+            MainForm form = Open(SaveNewProject());
+            try
+            {
+                Node(form, "Orders").Checked = true;
+
+                Assert.Equal(new[] { "You have unsaved changes. Are you sure you want to exit Generator Studio?" },
+                    TestDatabase.AnswerDialogs(form, form.Close, (dialog, text) => TestDatabase.Click(dialog, "No")));
+                Assert.True(form.Visible);
+
+                TestDatabase.AnswerDialogs(form, form.Close, (dialog, text) => TestDatabase.Click(dialog, "Yes"));
+                Assert.False(form.Visible);
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
+        }
+    }
+}
