@@ -25,7 +25,7 @@ namespace Castle.ActiveRecord
                 return query(scope.Session);
             }
 
-            using (ISession session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase)))
+            using (ISession session = ActiveRecordStarter.SessionFactory.OpenSession())
             {
                 return query(session);
             }

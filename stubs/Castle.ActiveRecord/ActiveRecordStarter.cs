@@ -141,14 +141,23 @@ namespace Castle.ActiveRecord
 
     public static class ActiveRecordMediator
     {
+        /// <summary>
+        /// The holder keeps the sessions it hands out: callers use them and never close them, so
+        /// each thread is handed the same open session, and one connection, for its life.
+        /// </summary>
         private class SessionFactoryHolder : ISessionFactoryHolder
         {
-            /// <summary>
-            /// A new open session on the database; the caller closes it.
-            /// </summary>
+            [ThreadStatic]
+            private static ISession _Session;
+
             public ISession CreateSession(Type type)
             {
-                return ActiveRecordStarter.SessionFactory.OpenSession();
+                if (_Session == null || !_Session.IsOpen)
+                {
+                    _Session = ActiveRecordStarter.SessionFactory.OpenSession();
+                }
+
+                return _Session;
             }
         }
 

@@ -45,7 +45,7 @@ namespace Castle.ActiveRecord
             {
                 if (_Session == null)
                 {
-                    _Session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase));
+                    _Session = ActiveRecordStarter.SessionFactory.OpenSession();
                 }
 
                 return _Session;

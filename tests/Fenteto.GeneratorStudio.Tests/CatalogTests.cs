@@ -51,6 +51,17 @@ namespace Fenteto.GeneratorStudio.Tests
         }
 
         [Fact]
+        public void DescriptionsReadMoreOftenThanTheConnectionPoolHoldsKeepAnswering()
+        {
+            Column email = GetTable("Customers").Columns[2];
+
+            for (int i = 0; i < 150; i++)
+            {
+                Assert.Equal("Where the invoice goes", email.Description);
+            }
+        }
+
+        [Fact]
         public void ParentAndChildTablesFollowTheForeignKeys()
         {
             Table orders = GetTable("Orders");
