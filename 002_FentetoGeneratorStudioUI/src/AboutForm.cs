@@ -207,26 +207,42 @@ namespace Fenteto.GeneratorStudio.UI
             this.InitializeComponent();
 		}
 
+		/// <summary>
+		/// Mono 6 no longer hands a URL given to Process.Start to the desktop, so on Unix it goes
+		/// to xdg-open, the desktop's own opener.
+		/// </summary>
+		internal static void OpenUrl(string url)
+		{
+			if (System.Environment.OSVersion.Platform == System.PlatformID.Unix)
+			{
+				Process.Start("xdg-open", url);
+			}
+			else
+			{
+				Process.Start(url);
+			}
+		}
+
 		private void llblFenteto_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			// The displayed text is also the target, so editing it changes where the click leads;
-			// Process.Start hands the URL to the shell's default browser.
-			Process.Start(this.llblFenteto.Text);
+			// OpenUrl hands the URL to the shell's default browser.
+			OpenUrl(this.llblFenteto.Text);
 		}
 
 		private void llblObretra_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			Process.Start(this.llblObretra.Text);
+			OpenUrl(this.llblObretra.Text);
 		}
 
 		private void llblLicense_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			Process.Start(this.llblLicense.Text);
+			OpenUrl(this.llblLicense.Text);
 		}
 
 		private void llblProjectLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			Process.Start(this.llblProjectLink.Text);
+			OpenUrl(this.llblProjectLink.Text);
 		}
 
 	}

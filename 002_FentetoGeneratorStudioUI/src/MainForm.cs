@@ -886,12 +886,12 @@ namespace Fenteto.GeneratorStudio.UI
 
 		private void mnuHelpLicense_Click(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://www.codeplex.com/generatorstudio/license");
+			AboutForm.OpenUrl("http://www.codeplex.com/generatorstudio/license");
 		}
 
 		private void mnuHelpDocumentation_Click(object sender, EventArgs e)
 		{
-            System.Diagnostics.Process.Start("http://www.codeplex.com/generatorstudio/Thread/View.aspx?ThreadId=39270");
+            AboutForm.OpenUrl("http://www.codeplex.com/generatorstudio/Thread/View.aspx?ThreadId=39270");
 		}
 
 		private void mnuHelpAbout_Click(object sender, EventArgs e)

@@ -1,3 +1,7 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Fenteto.GeneratorStudio.UI;
 using Xunit;
@@ -45,6 +49,36 @@ namespace Fenteto.GeneratorStudio.Tests
 
                 Assert.NotNull(TestDatabase.Field<PictureBox>(form, "pictureBox1").Image);
                 Assert.NotNull(TestDatabase.Field<PictureBox>(form, "pictureBox2").Image);
+            }
+        }
+    
+        [Fact]
+        public void HelpLicenseAndTheAboutLinksHandTheirUrlToTheBrowser()
+        {
+            string folder = TestDatabase.NewFolder();
+            string opened = Path.Combine(folder, "opened.txt");
+            File.WriteAllText(Path.Combine(folder, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
+            Process.Start("chmod", "+x " + Path.Combine(folder, "xdg-open")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            MainForm form = new MainForm(string.Empty);
+            try
+            {
+                TestDatabase.Field<ToolStripMenuItem>(form, "mnuHelpLicense").PerformClick();
+                using (AboutForm about = new AboutForm())
+                {
+                    typeof(AboutForm).GetMethod("llblProjectLink_LinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(about, new object[] { null, null });
+                }
+
+                TestDatabase.Pump(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 2);
+                Assert.Contains("http://www.codeplex.com/generatorstudio/license", File.ReadAllLines(opened));
+                Assert.Contains("http://www.codeplex.com/generatorstudio/", File.ReadAllLines(opened));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                TestDatabase.Dispose(form);
             }
         }
     }
