@@ -24,12 +24,5 @@ namespace NVelocity
             object value;
             return _Values.TryGetValue(key, out value) ? value : null;
         }
-
-        public object Remove(string key)
-        {
-            object old = Get(key);
-            _Values.Remove(key);
-            return old;
-        }
     }
 }

@@ -43,7 +43,7 @@ namespace SqlServer
         public class Result
         {
             public List<Column> Columns;
-            public List<object[]> Rows = new List<object[]>();
+            public List<object[]> Rows;
             public long Count;
         }
 
@@ -154,42 +154,35 @@ namespace SqlServer
                 sql = top.Groups[1].Value + sql.Substring(top.Length) + " LIMIT " + top.Groups[3].Value;
             }
 
-            using (SqliteCommand command = new SqliteCommand(sql, _Connection))
+            Dictionary<string, object> named = new Dictionary<string, object>();
+            foreach (KeyValuePair<string, object> parameter in parameters)
             {
-                foreach (KeyValuePair<string, object> parameter in parameters)
+                if (sql.IndexOf(parameter.Key, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    if (sql.IndexOf(parameter.Key, StringComparison.OrdinalIgnoreCase) >= 0)
-                    {
-                        command.Parameters.AddWithValue(parameter.Key, parameter.Value ?? DBNull.Value);
-                    }
+                    named[parameter.Key] = parameter.Value;
                 }
+            }
 
-                using (SqliteDataReader reader = command.ExecuteReader())
+            using (SqliteCommand command = Command(sql, named))
+            using (SqliteDataReader reader = command.ExecuteReader())
+            {
+                Result result = new Result();
+
+                if (reader.FieldCount == 0)
                 {
-                    Result result = new Result();
-
-                    if (reader.FieldCount == 0)
-                    {
-                        result.Count = Math.Max(0, reader.RecordsAffected);
-                        return result;
-                    }
-
-                    while (reader.Read())
-                    {
-                        object[] row = new object[reader.FieldCount];
-                        reader.GetValues(row);
-                        result.Rows.Add(row);
-                    }
-
-                    result.Columns = new List<Column>();
-                    for (int i = 0; i < reader.FieldCount; i++)
-                    {
-                        result.Columns.Add(new Column { Name = reader.GetName(i), Type = GetType(reader.GetDataTypeName(i), result.Rows, i) });
-                    }
-
-                    result.Count = result.Rows.Count;
+                    result.Count = Math.Max(0, reader.RecordsAffected);
                     return result;
                 }
+
+                result.Rows = ReadRows(reader);
+                result.Columns = new List<Column>();
+                for (int i = 0; i < reader.FieldCount; i++)
+                {
+                    result.Columns.Add(new Column { Name = reader.GetName(i), Type = GetType(reader.GetDataTypeName(i), result.Rows, i) });
+                }
+
+                result.Count = result.Rows.Count;
+                return result;
             }
         }
 
@@ -243,6 +236,11 @@ namespace SqlServer
             Dictionary<string, object> values = new Dictionary<string, object>();
             List<string> arguments = SplitArguments(argumentText);
 
+            foreach (string name in names)
+            {
+                values[name] = null;
+            }
+
             for (int i = 0; i < arguments.Count; i++)
             {
                 string argument = arguments[i].Trim().TrimEnd(';').Trim();
@@ -250,6 +248,11 @@ namespace SqlServer
                 string name = named.Success ? named.Groups[1].Value.ToLowerInvariant() : names[i];
                 string value = named.Success ? named.Groups[2].Value.Trim() : argument;
                 object parameter;
+
+                if (!values.ContainsKey(name))
+                {
+                    continue;
+                }
 
                 if (value.StartsWith("@") && parameters.TryGetValue(value, out parameter))
                 {
@@ -260,20 +263,10 @@ namespace SqlServer
                     value = value.Substring(value.IndexOf('\'') + 1);
                     values[name] = value.Substring(0, value.Length - 1).Replace("''", "'");
                 }
-                else
-                {
-                    values[name] = null;
-                }
             }
 
-            using (SqliteCommand command = new SqliteCommand("INSERT INTO temp.extended_properties VALUES (" + string.Join(", ", names) + ")", _Connection))
+            using (SqliteCommand command = Command("INSERT INTO temp.extended_properties VALUES (" + string.Join(", ", names) + ")", values))
             {
-                foreach (string name in names)
-                {
-                    object value;
-                    command.Parameters.AddWithValue(name, values.TryGetValue(name, out value) && value != null ? value : DBNull.Value);
-                }
-
                 return new Result { Count = command.ExecuteNonQuery() };
             }
         }
@@ -509,17 +502,22 @@ namespace SqlServer
 
         private List<object[]> Rows(string sql, Dictionary<string, object> parameters)
         {
-            List<object[]> rows = new List<object[]>();
-
             using (SqliteCommand command = Command(sql, parameters))
             using (IDataReader reader = command.ExecuteReader())
             {
-                while (reader.Read())
-                {
-                    object[] row = new object[reader.FieldCount];
-                    reader.GetValues(row);
-                    rows.Add(row);
-                }
+                return ReadRows(reader);
+            }
+        }
+
+        private static List<object[]> ReadRows(IDataReader reader)
+        {
+            List<object[]> rows = new List<object[]>();
+
+            while (reader.Read())
+            {
+                object[] row = new object[reader.FieldCount];
+                reader.GetValues(row);
+                rows.Add(row);
             }
 
             return rows;

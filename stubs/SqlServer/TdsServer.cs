@@ -358,7 +358,7 @@ namespace SqlServer
         {
             TokenWriter w = new TokenWriter();
             w.Byte(0xAA);
-            w.UShort(4 + 1 + 1 + 2 + text.Length * 2 + 1 + 0 + 1 + 0 + 4);
+            w.UShort(4 + 1 + 1 + 2 + text.Length * 2 + 1 + 1 + 4);
             w.Int(50000);
             w.Byte(1);
             w.Byte(16);

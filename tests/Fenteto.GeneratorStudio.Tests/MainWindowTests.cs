@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -20,6 +21,22 @@ namespace Fenteto.GeneratorStudio.Tests
             form.Show();
             TestDatabase.Pump(() => Tree(form).Enabled);
             return form;
+        }
+
+        /// <summary>
+        /// Runs the test on the window opened on that project file, then disposes the window.
+        /// </summary>
+        private static void WithWindow(string fileName, Action<MainForm> test)
+        {
+            MainForm form = Open(fileName);
+            try
+            {
+                test(form);
+            }
+            finally
+            {
+                TestDatabase.Dispose(form);
+            }
         }
 
         private static string SaveNewProject()
@@ -54,8 +71,7 @@ namespace Fenteto.GeneratorStudio.Tests
         public void OpeningAProjectFileFillsTheTreeAndShowsTheProjectPanel()
         {
             string fileName = SaveNewProject();
-            MainForm form = Open(fileName);
-            try
+            WithWindow(fileName, form =>
             {
                 TreeNode root = Tree(form).Nodes[0];
                 Assert.Equal("Shop", root.Text);
@@ -65,18 +81,13 @@ namespace Fenteto.GeneratorStudio.Tests
 
                 CheckedListBox templates = TestDatabase.Field<CheckedListBox>(Panel<ProjectInfoControl>(form), "templateListBox");
                 Assert.Equal(new[] { "Entity" }, templates.CheckedItems.Cast<object>().Select(t => t.ToString()).ToArray());
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void ProjectPanelEditsGoBackIntoTheProjectWhenTheSelectionMoves()
         {
-            MainForm form = Open(SaveNewProject());
-            try
+            WithWindow(SaveNewProject(), form =>
             {
                 ProjectInfoControl panel = Panel<ProjectInfoControl>(form);
                 TestDatabase.Field<TextBox>(panel, "solutionNamespaceTextBox").Text = "Store";
@@ -90,18 +101,13 @@ namespace Fenteto.GeneratorStudio.Tests
                 Assert.Equal("Store", Tree(form).Nodes[0].Text);
                 Assert.True(project.AllSelected && Tree(form).Nodes[0].Checked);
                 Assert.Empty(project.TemplateFiles);
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void TablePanelShowsTheTableAndItsParentAndChildTables()
         {
-            MainForm form = Open(SaveNewProject());
-            try
+            WithWindow(SaveNewProject(), form =>
             {
                 Tree(form).SelectedNode = Node(form, "Orders");
 
@@ -121,18 +127,13 @@ namespace Fenteto.GeneratorStudio.Tests
                 Table orders = (Table) Node(form, "Orders").Tag;
                 Assert.True(orders.Settings.Active && Node(form, "Orders").Checked);
                 Assert.True(orders.ParentTables[0].IsActive && orders.ChildTables[0].IsActive);
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void CheckingTablesMarksThemActiveAndTheProjectNodeChecksThemAll()
         {
-            MainForm form = Open(SaveNewProject());
-            try
+            WithWindow(SaveNewProject(), form =>
             {
                 Node(form, "Orders").Checked = true;
                 Assert.True(((Table) Node(form, "Orders").Tag).Settings.Active);
@@ -141,19 +142,14 @@ namespace Fenteto.GeneratorStudio.Tests
                 Tree(form).Nodes[0].Checked = true;
                 Assert.True(((Project) Tree(form).Nodes[0].Tag).AllSelected);
                 Assert.All(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => Assert.True(n.Checked && ((Table) n.Tag).Settings.Active));
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void SaveWritesTheProjectFile()
         {
             string fileName = SaveNewProject();
-            MainForm form = Open(fileName);
-            try
+            WithWindow(fileName, form =>
             {
                 TestDatabase.Field<TextBox>(Panel<ProjectInfoControl>(form), "projectNamespaceTextBox").Text = "Store.Domain";
                 Node(form, "Orders").Checked = true;
@@ -163,18 +159,13 @@ namespace Fenteto.GeneratorStudio.Tests
                 Assert.True(form.Saved);
                 Assert.Equal("Fenteto Generator Studio - " + fileName, form.Text);
                 Assert.Equal("Store.Domain", Project.LoadProject(fileName).ProjectNameSpace);
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void RefreshShowsATableCreatedAfterTheProjectWasOpened()
         {
-            MainForm form = Open(SaveNewProject());
-            try
+            WithWindow(SaveNewProject(), form =>
             {
                 TestDatabase.Execute("CREATE TABLE [dbo].[LateArrivals] ([Id] int NOT NULL PRIMARY KEY)");
                 Assert.DoesNotContain(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "LateArrivals");
@@ -182,18 +173,13 @@ namespace Fenteto.GeneratorStudio.Tests
                 Menu(form, "refreshToolStripMenuItem").PerformClick();
 
                 Assert.Contains(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "LateArrivals");
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void GenerateChecksTheOutputPathThenWritesTheCheckedTables()
         {
-            MainForm form = Open(SaveNewProject());
-            try
+            WithWindow(SaveNewProject(), form =>
             {
                 TextBox outputPath = TestDatabase.Field<TextBox>(Panel<ProjectInfoControl>(form), "outputPathTextBox");
                 string folder = outputPath.Text;
@@ -217,18 +203,13 @@ namespace Fenteto.GeneratorStudio.Tests
 
                 Assert.Equal(new[] { "Customers.cs" }, Directory.GetFiles(Path.Combine(folder, "Entity")).Select(Path.GetFileName).ToArray());
                 Assert.Equal("Ready.", TestDatabase.Field<ToolStripStatusLabel>(form, "statusToolStripLabel").Text);
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void NewAsksForAConnectionAndListsItsTables()
         {
-            MainForm form = Open(SaveNewProject());
-            try
+            WithWindow(SaveNewProject(), form =>
             {
                 string port = TestDatabase.ConnectionString.Split(',', ';')[1];
                 TestDatabase.AnswerDialogs(form, Menu(form, "newToolStripMenuItem").PerformClick, (dialog, text) =>
@@ -248,18 +229,13 @@ namespace Fenteto.GeneratorStudio.Tests
                 Assert.Equal("Namespace", Tree(form).Nodes[0].Text);
                 Assert.Equal("Data Source=127.0.0.1," + port + ";User ID=tester;Password=secret", ((Project) Tree(form).Nodes[0].Tag).ConnectionString);
                 Assert.Equal(TestDatabase.Tables, Tree(form).Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).Where(TestDatabase.Tables.Contains).ToArray());
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
 
         [Fact]
         public void ClosingWithUnsavedChangesAsksFirst()
         {
-            MainForm form = Open(SaveNewProject());
-            try
+            WithWindow(SaveNewProject(), form =>
             {
                 Node(form, "Orders").Checked = true;
 
@@ -269,11 +245,7 @@ namespace Fenteto.GeneratorStudio.Tests
 
                 TestDatabase.AnswerDialogs(form, form.Close, (dialog, text) => TestDatabase.Click(dialog, "Yes"));
                 Assert.False(form.Visible);
-            }
-            finally
-            {
-                TestDatabase.Dispose(form);
-            }
+            });
         }
     }
 }

@@ -52,8 +52,8 @@ namespace Fenteto.GeneratorStudio.Library.Generator
 
             foreach (TemplateFile template in project.TemplateFiles)
             {
-                // Strips the separator and "Title.dgt" from the stored path to get the folder, and skips duplicates
-                // so each folder is searched once.
+                // Strips the separator and "Title.dgt" from the stored path to get the folder, and
+                // skips duplicates so each folder is searched once.
                 if (!templatePaths.Contains((template.Path.Replace(Path.DirectorySeparatorChar + template.Title + ".dgt", ""))))
                     templatePaths.Add((template.Path.Replace(Path.DirectorySeparatorChar + template.Title + ".dgt", "")));
             }

@@ -9,7 +9,5 @@ namespace NVelocity.Context
         object Put(string key, object value);
 
         object Get(string key);
-
-        object Remove(string key);
     }
 }

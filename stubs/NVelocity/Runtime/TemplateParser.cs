@@ -139,22 +139,23 @@ namespace NVelocity.Runtime
             List<Func<IContext, object>> conditions = new List<Func<IContext, object>>();
             List<Action<IContext, TextWriter>> bodies = new List<Action<IContext, TextWriter>>();
             Action<IContext, TextWriter> otherwise = null;
-            string stop = "elseif";
+            bool inElse = false;
 
             conditions.Add(ParseArguments(ParseExpression));
             EndDirective(alone);
 
             while (true)
             {
+                string stop;
                 Action<IContext, TextWriter> body = ParseBlock(out stop);
 
-                if (otherwise == null && conditions.Count > bodies.Count)
+                if (inElse)
                 {
-                    bodies.Add(body);
+                    otherwise = body;
                 }
                 else
                 {
-                    otherwise = body;
+                    bodies.Add(body);
                 }
 
                 if (stop == "elseif")
@@ -164,7 +165,7 @@ namespace NVelocity.Runtime
                 }
                 else if (stop == "else")
                 {
-                    otherwise = (context, writer) => { };
+                    inElse = true;
                 }
                 else if (stop == "end")
                 {
