@@ -516,7 +516,7 @@ namespace Fenteto.GeneratorStudio.UI
 				Table tbl = e.Node.Tag as Table;
 				tbl.Settings.Active = e.Node.Checked;
 
-				if (informationPanel.Controls.Count > 0 && informationPanel.Controls[0] is TableInfoControl)
+				if (e.Node == projectTreeView.SelectedNode && informationPanel.Controls.Count > 0 && informationPanel.Controls[0] is TableInfoControl)
 				{
 					(informationPanel.Controls[0] as TableInfoControl).Populate(e.Node.Tag as Table);
 				}

@@ -135,9 +135,14 @@ namespace Fenteto.GeneratorStudio.Tests
         {
             WithWindow(SaveNewProject(), form =>
             {
+                Tree(form).SelectedNode = Node(form, "BigOrders");
                 Node(form, "Orders").Checked = true;
+                Tree(form).SelectedNode = Node(form, "Orders");
                 Assert.True(((Table) Node(form, "Orders").Tag).Settings.Active);
                 Assert.False(form.Saved);
+                Table bigOrders = (Table) Node(form, "BigOrders").Tag;
+                Assert.Equal("BigOrders", bigOrders.Name);
+                Assert.False(Node(form, "BigOrders").Checked || bigOrders.Settings.Active);
 
                 Tree(form).Nodes[0].Checked = true;
                 Assert.True(((Project) Tree(form).Nodes[0].Tag).AllSelected);
