@@ -295,7 +295,7 @@ namespace SqlServer
                 _ObjectIds[(string) o[1]] = Convert.ToInt32(o[0]);
                 string xtype = (string) o[2] == "table" ? "U" : "V";
                 Run("INSERT INTO temp.sysobjects VALUES (@id, @name, @xtype, 1, 0, 0, 0, 0, 0, @now, 0, 0, 0, @xtype, 0, 0, 0, @now, 0, 0, 0, 0, 0, 0, 0)",
-                    new Dictionary<string, object> { { "@id", o[0] }, { "@name", o[1] }, { "@xtype", xtype }, { "@now", now } });
+                    Parameters("@id", o[0], "@name", o[1], "@xtype", xtype, "@now", now));
             }
 
             foreach (object[] o in objects)
