@@ -61,8 +61,7 @@ namespace Castle.ActiveRecord
         }
 
         /// <summary>
-        /// One class element: the assigned key, then each mapped property and field. Value types
-        /// go through DefaultForNullType so that a NULL cell loads as the type's default.
+        /// One class element: the assigned key, then each mapped property and field.
         /// </summary>
         private static string GetMapping(Type type, ActiveRecordAttribute record)
         {
@@ -95,7 +94,7 @@ namespace Castle.ActiveRecord
 
                 if (mapped != null)
                 {
-                    AppendProperty(xml, property.Name, mapped.Column ?? property.Name, property.PropertyType, "property");
+                    AppendProperty(xml, property.Name, mapped.Column ?? property.Name, "property");
                 }
             }
 
@@ -105,7 +104,7 @@ namespace Castle.ActiveRecord
 
                 if (mapped != null)
                 {
-                    AppendProperty(xml, field.Name, mapped.Column, field.FieldType, "field");
+                    AppendProperty(xml, field.Name, mapped.Column, "field");
                 }
             }
 
@@ -113,19 +112,9 @@ namespace Castle.ActiveRecord
             return xml.ToString();
         }
 
-        private static void AppendProperty(StringBuilder xml, string name, string column, Type type, string access)
+        private static void AppendProperty(StringBuilder xml, string name, string column, string access)
         {
-            xml.AppendFormat("<property name=\"{0}\" column=\"{1}\" access=\"{2}\"", name, Escape(column), access);
-
-            if (type.IsValueType)
-            {
-                xml.AppendFormat("><type name=\"{0}\"><param name=\"type\">{1}</param></type></property>",
-                    Escape(typeof(DefaultForNullType).AssemblyQualifiedName), Escape(type.AssemblyQualifiedName));
-            }
-            else
-            {
-                xml.Append("/>");
-            }
+            xml.AppendFormat("<property name=\"{0}\" column=\"{1}\" access=\"{2}\"/>", name, Escape(column), access);
         }
 
         private static string Escape(string text)
@@ -137,27 +126,26 @@ namespace Castle.ActiveRecord
     public interface ISessionFactoryHolder
     {
         ISession CreateSession(Type type);
+
+        void ReleaseSession(ISession session);
     }
 
     public static class ActiveRecordMediator
     {
         /// <summary>
-        /// The holder keeps the sessions it hands out: callers use them and never close them, so
-        /// each thread is handed the same open session, and one connection, for its life.
+        /// Hands out a new session each time; the caller gives it back through ReleaseSession,
+        /// which closes it and its connection.
         /// </summary>
         private class SessionFactoryHolder : ISessionFactoryHolder
         {
-            [ThreadStatic]
-            private static ISession _Session;
-
             public ISession CreateSession(Type type)
             {
-                if (_Session == null || !_Session.IsOpen)
-                {
-                    _Session = ActiveRecordStarter.SessionFactory.OpenSession();
-                }
+                return ActiveRecordStarter.SessionFactory.OpenSession();
+            }
 
-                return _Session;
+            public void ReleaseSession(ISession session)
+            {
+                session.Dispose();
             }
         }
 

@@ -51,13 +51,14 @@ namespace Fenteto.GeneratorStudio.Tests
         }
 
         [Fact]
-        public void DescriptionsReadMoreOftenThanTheConnectionPoolHoldsKeepAnswering()
+        public void DescriptionsAndIdentityReadMoreOftenThanTheConnectionPoolHoldsKeepAnswering()
         {
             Column email = GetTable("Customers").Columns[2];
 
-            for (int i = 0; i < 150; i++)
+            for (int i = 0; i < 1000; i++)
             {
                 Assert.Equal("Where the invoice goes", email.Description);
+                Assert.True(new Column { Name = "Id", TableName = "Customers" }.IsIdentity);
             }
         }
 

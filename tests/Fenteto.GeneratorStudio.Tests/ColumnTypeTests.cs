@@ -36,7 +36,10 @@ namespace Fenteto.GeneratorStudio.Tests
         [InlineData("int", true, "int?", "Int32")]
         [InlineData("nvarchar", true, "string", "String")]
         [InlineData("image", true, "byte[]", "Binary")]
-        [InlineData("nchar", false, "string", "AnsiChar")]
+        [InlineData("nchar", false, "string", "String")]
+        [InlineData("char", false, "string", "String")]
+        [InlineData("float", false, "double", "Double")]
+        [InlineData("real", true, "float?", "Single")]
         [InlineData("uniqueidentifier", true, "Guid?", "Guid")]
         public void NetAndNHibernateTypesFollowTheDataTypeAndNullability(string dataType, bool nullable, string netType, string nhibernateType)
         {
@@ -63,7 +66,7 @@ namespace Fenteto.GeneratorStudio.Tests
             LoadedColumn text = new LoadedColumn("Name", "nvarchar", true);
             LoadedColumn number = new LoadedColumn("Total", "int", false);
 
-            Assert.Equal("(CustomerId == null) || (value == null))", foreignKey.InequalityTest);
+            Assert.Equal("(CustomerId == null) || (value == null)", foreignKey.InequalityTest);
             Assert.Equal("(Name == null) || (value == null) || (!value.Equals(Name))", text.InequalityTest);
             Assert.Equal("value != Total", number.InequalityTest);
         }

@@ -32,13 +32,13 @@ namespace Fenteto.GeneratorStudio.Library.Domain
         public string DataType { get; set; }
 
         [Property("Character_Maximum_Length")]
-        public int CharacterMaximumLength { get; set; }
+        public int? CharacterMaximumLength { get; set; }
 
         [Property("Numeric_Precision")]
-        public int NumericPrecision { get; set; }
+        public int? NumericPrecision { get; set; }
 
         [Property("Numeric_Scale")]
-        public int NumericScale { get; set; }
+        public int? NumericScale { get; set; }
 
         /// <summary>
         /// The view holds this flag as text. Any value other than "YES" reads as not nullable.
@@ -171,8 +171,8 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                 if (type.Equals("numeric")) return "System.Decimal" + gen;
                 if (type.Equals("money")) return "System.Decimal" + gen;
                 if (type.Equals("smallmoney")) return "System.Decimal" + gen;
-                if (type.Equals("float")) return "float" + gen;
-                if (type.Equals("real")) return "double" + gen;
+                if (type.Equals("float")) return "double" + gen;
+                if (type.Equals("real")) return "float" + gen;
                 if (type.Equals("datetime")) return "DateTime" + gen;
                 if (type.Equals("smalldatetime")) return "DateTime" + gen;
                 if (type.Equals("varchar")) return "string";
@@ -212,13 +212,13 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                 if (type.Equals("money")) return "Decimal";
                 if (type.Equals("smallmoney")) return "Decimal";
                 if (type.Equals("float")) return "Double";
-                if (type.Equals("real")) return "Double";
+                if (type.Equals("real")) return "Single";
                 if (type.Equals("datetime")) return "DateTime";
                 if (type.Equals("smalldatetime")) return "DateTime";
-                if (type.Equals("char")) return "AnsiChar";
+                if (type.Equals("char")) return "String";
                 if (type.Equals("varchar")) return "String";
                 if (type.Equals("text")) return "String";
-                if (type.Equals("nchar")) return "AnsiChar";
+                if (type.Equals("nchar")) return "String";
                 if (type.Equals("nvarchar")) return "String";
                 if (type.Equals("ntext")) return "String";
                 if (type.Equals("binary")) return "Binary";
@@ -244,7 +244,7 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                 // Foreign keys
                 if (IsForeignKey)
                 {
-                    return "(" + Name + " == null) || (value == null))";
+                    return "(" + Name + " == null) || (value == null)";
                 }
 
                 // Built-in types. Others are likely FK.
@@ -265,7 +265,8 @@ namespace Fenteto.GeneratorStudio.Library.Domain
         {
             get
             {
-                ISession session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase));
+                ISessionFactoryHolder holder = ActiveRecordMediator.GetSessionFactoryHolder();
+                ISession session = holder.CreateSession(typeof(ActiveRecordBase));
                 IDbConnection connection = session.Connection;
 
                 if (connection.State != ConnectionState.Open)
@@ -300,6 +301,10 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                     _Log.Error(ex.Message, ex);
                     throw;
                 }
+                finally
+                {
+                    holder.ReleaseSession(session);
+                }
             }
         }
 
@@ -309,7 +314,8 @@ namespace Fenteto.GeneratorStudio.Library.Domain
         /// </summary>
         private bool GetIsIdentity()
         {
-            ISession session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase));
+            ISessionFactoryHolder holder = ActiveRecordMediator.GetSessionFactoryHolder();
+            ISession session = holder.CreateSession(typeof(ActiveRecordBase));
             IDbConnection connection = session.Connection;
 
             if (connection.State != ConnectionState.Open)
@@ -343,6 +349,10 @@ namespace Fenteto.GeneratorStudio.Library.Domain
             {
                 _Log.Error(ex.Message, ex);
                 throw;
+            }
+            finally
+            {
+                holder.ReleaseSession(session);
             }
         }
     }

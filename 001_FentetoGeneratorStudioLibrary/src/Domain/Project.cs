@@ -82,7 +82,7 @@ namespace Fenteto.GeneratorStudio.Library.Domain
     
         /// <summary>
         /// The old file is deleted first. Otherwise OpenOrCreate would overwrite it in place and
-        /// leave trailing bytes from a longer earlier save. Serialization errors are logged and not
+        /// leave trailing bytes from a longer earlier save. Serialization errors are logged and
         /// rethrown.
         /// </summary>
         public static void SaveProject(Project project, string fileName)
@@ -103,6 +103,7 @@ namespace Fenteto.GeneratorStudio.Library.Domain
             catch (Exception ex)
             {
                 _Log.Error(ex.Message, ex);
+                throw;
             }
             finally
             {

@@ -187,7 +187,8 @@ namespace Fenteto.GeneratorStudio.Library.Domain
 
         private void SetPrimaryAndCompositeKeys()
         {
-            ISession session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase));
+            ISessionFactoryHolder holder = ActiveRecordMediator.GetSessionFactoryHolder();
+            ISession session = holder.CreateSession(typeof(ActiveRecordBase));
             IDbConnection connection = session.Connection;
 
             if (connection.State != ConnectionState.Open)
@@ -195,63 +196,71 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                 connection.Open();
             }
 
-            using (IDbCommand command = connection.CreateCommand())
+            try
             {
-                command.CommandText = @"
-                        SELECT 
-                            tc.CONSTRAINT_NAME, tc.TABLE_NAME, ccu.COLUMN_NAME
-		                FROM 
-                            INFORMATION_SCHEMA.TABLE_CONSTRAINTS tc
-		                JOIN 
-                            INFORMATION_SCHEMA.CONSTRAINT_COLUMN_USAGE ccu ON
-			                ccu.CONSTRAINT_CATALOG = tc.CONSTRAINT_CATALOG
-			                AND ccu.TABLE_NAME = tc.TABLE_NAME
-			                AND ccu.CONSTRAINT_NAME = tc.CONSTRAINT_NAME
-		                WHERE 
-                            tc.CONSTRAINT_TYPE = 'PRIMARY KEY'
-		                    AND tc.TABLE_NAME = @Table
-                    ";
-
-
-                command.CommandType = CommandType.Text;
-
-                // PARAM: Table
-                IDbDataParameter param1 = command.CreateParameter();
-                param1.ParameterName = "@Table";
-                param1.Value = Name;
-                command.Parameters.Add(param1);
-
-                command.Connection = connection;
-
-                DataTable dt = new DataTable("PRIMARYKEYS");
-                dt.Load(command.ExecuteReader());
-
-                // If there are multiple rows then its composite.
-                bool composite = dt.Rows.Count > 1;
-
-                foreach (DataRow row in dt.Rows)
+                using (IDbCommand command = connection.CreateCommand())
                 {
-                    // A null cell becomes an empty string and matches no column.
-                    string foreignName = ((row["COLUMN_NAME"].ToString() == String.Empty) ? "" : (row["COLUMN_NAME"].ToString()));
+                    command.CommandText = @"
+                            SELECT 
+                                tc.CONSTRAINT_NAME, tc.TABLE_NAME, ccu.COLUMN_NAME
+    		                FROM 
+                                INFORMATION_SCHEMA.TABLE_CONSTRAINTS tc
+    		                JOIN 
+                                INFORMATION_SCHEMA.CONSTRAINT_COLUMN_USAGE ccu ON
+    			                ccu.CONSTRAINT_CATALOG = tc.CONSTRAINT_CATALOG
+    			                AND ccu.TABLE_NAME = tc.TABLE_NAME
+    			                AND ccu.CONSTRAINT_NAME = tc.CONSTRAINT_NAME
+    		                WHERE 
+                                tc.CONSTRAINT_TYPE = 'PRIMARY KEY'
+    		                    AND tc.TABLE_NAME = @Table
+                        ";
 
-                    // Reading Columns here is safe only because _Columns is already set when this
-                    // method runs.
-                    foreach(Column thisCol in Columns)
+
+                    command.CommandType = CommandType.Text;
+
+                    // PARAM: Table
+                    IDbDataParameter param1 = command.CreateParameter();
+                    param1.ParameterName = "@Table";
+                    param1.Value = Name;
+                    command.Parameters.Add(param1);
+
+                    command.Connection = connection;
+
+                    DataTable dt = new DataTable("PRIMARYKEYS");
+                    dt.Load(command.ExecuteReader());
+
+                    // If there are multiple rows then its composite.
+                    bool composite = dt.Rows.Count > 1;
+
+                    foreach (DataRow row in dt.Rows)
                     {
-                        if (thisCol.Name.Equals(foreignName))
+                        // A null cell becomes an empty string and matches no column.
+                        string foreignName = ((row["COLUMN_NAME"].ToString() == String.Empty) ? "" : (row["COLUMN_NAME"].ToString()));
+
+                        // Reading Columns here is safe only because _Columns is already set when this
+                        // method runs.
+                        foreach(Column thisCol in Columns)
                         {
-                            thisCol.IsPrimaryKey = true;
-                            thisCol.IsCompositePrimaryKeyMember = composite;
-                            break;
+                            if (thisCol.Name.Equals(foreignName))
+                            {
+                                thisCol.IsPrimaryKey = true;
+                                thisCol.IsCompositePrimaryKeyMember = composite;
+                                break;
+                            }
                         }
                     }
                 }
+            }
+            finally
+            {
+                holder.ReleaseSession(session);
             }
         }
 
         private void SetForeignAndCompositeKeys()
         {
-            ISession session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase));
+            ISessionFactoryHolder holder = ActiveRecordMediator.GetSessionFactoryHolder();
+            ISession session = holder.CreateSession(typeof(ActiveRecordBase));
             IDbConnection connection = session.Connection;
 
             if (connection.State != ConnectionState.Open)
@@ -259,57 +268,65 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                 connection.Open();
             }
 
-            using (IDbCommand command = connection.CreateCommand())
+            try
             {
-                command.CommandText = @"
-                        SELECT 
-                            tc.CONSTRAINT_NAME, ccu.COLUMN_NAME
-		                FROM 
-                            INFORMATION_SCHEMA.TABLE_CONSTRAINTS tc
-		                JOIN 
-                            INFORMATION_SCHEMA.CONSTRAINT_COLUMN_USAGE ccu ON
-			                ccu.CONSTRAINT_CATALOG = tc.CONSTRAINT_CATALOG
-			                AND ccu.TABLE_NAME = tc.TABLE_NAME
-			                AND ccu.CONSTRAINT_NAME = tc.CONSTRAINT_NAME
-		                WHERE 
-                            tc.CONSTRAINT_TYPE = 'FOREIGN KEY'
-		                    AND tc.TABLE_NAME = @Table
-                ";
-
-                command.CommandType = CommandType.Text;
-
-                // PARAM: Table
-                IDbDataParameter param1 = command.CreateParameter();
-                param1.ParameterName = "@Table";
-                param1.Value = Name;
-                command.Parameters.Add(param1);
-
-                command.Connection = connection;
-
-                DataTable dt = new DataTable("FOREIGNKEYS");
-                dt.Load(command.ExecuteReader());
-
-                // Every column in any foreign key constraint is marked. Members of a multi-column
-                // key aren't told apart.
-                foreach (DataRow row in dt.Rows)
+                using (IDbCommand command = connection.CreateCommand())
                 {
-                    string foreignName = ((row["COLUMN_NAME"].ToString() == String.Empty) ? "" : (row["COLUMN_NAME"].ToString()));
+                    command.CommandText = @"
+                            SELECT 
+                                tc.CONSTRAINT_NAME, ccu.COLUMN_NAME
+    		                FROM 
+                                INFORMATION_SCHEMA.TABLE_CONSTRAINTS tc
+    		                JOIN 
+                                INFORMATION_SCHEMA.CONSTRAINT_COLUMN_USAGE ccu ON
+    			                ccu.CONSTRAINT_CATALOG = tc.CONSTRAINT_CATALOG
+    			                AND ccu.TABLE_NAME = tc.TABLE_NAME
+    			                AND ccu.CONSTRAINT_NAME = tc.CONSTRAINT_NAME
+    		                WHERE 
+                                tc.CONSTRAINT_TYPE = 'FOREIGN KEY'
+    		                    AND tc.TABLE_NAME = @Table
+                    ";
 
-                    foreach (Column thisCol in Columns)
+                    command.CommandType = CommandType.Text;
+
+                    // PARAM: Table
+                    IDbDataParameter param1 = command.CreateParameter();
+                    param1.ParameterName = "@Table";
+                    param1.Value = Name;
+                    command.Parameters.Add(param1);
+
+                    command.Connection = connection;
+
+                    DataTable dt = new DataTable("FOREIGNKEYS");
+                    dt.Load(command.ExecuteReader());
+
+                    // Every column in any foreign key constraint is marked. Members of a multi-column
+                    // key aren't told apart.
+                    foreach (DataRow row in dt.Rows)
                     {
-                        if (thisCol.Name.Equals(foreignName))
+                        string foreignName = ((row["COLUMN_NAME"].ToString() == String.Empty) ? "" : (row["COLUMN_NAME"].ToString()));
+
+                        foreach (Column thisCol in Columns)
                         {
-                            thisCol.IsForeignKey = true;
-                            break;
+                            if (thisCol.Name.Equals(foreignName))
+                            {
+                                thisCol.IsForeignKey = true;
+                                break;
+                            }
                         }
                     }
                 }
+            }
+            finally
+            {
+                holder.ReleaseSession(session);
             }
         }
 
         private void FetchParentTables()
         {
-            ISession session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase));
+            ISessionFactoryHolder holder = ActiveRecordMediator.GetSessionFactoryHolder();
+            ISession session = holder.CreateSession(typeof(ActiveRecordBase));
             IDbConnection connection = session.Connection;
 
             if (connection.State != ConnectionState.Open)
@@ -329,48 +346,50 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                 {
                     Table t = Find(f.ReferenceKeyId);
 
-                    IDbCommand command = connection.CreateCommand();
-                    command.CommandText = @"
-                        SELECT     
-                            sc1.name, sc1.colid, sc2.name AS ReferenceName, sc2.colid AS ReferenceColID 
-                        FROM         
-                            sysforeignkeys 
-                                INNER JOIN
-						            syscolumns AS sc1 ON sysforeignkeys.fkeyid = sc1.id AND sysforeignkeys.fkey = sc1.colid 
-                                INNER JOIN
-								    syscolumns AS sc2 ON sysforeignkeys.rkeyid = sc2.id AND sysforeignkeys.rkey = sc2.colid 
-                                INNER JOIN 
-                                    sysconstraints on sysconstraints.constid = sysforeignkeys.constid 
-                        WHERE  
-                            sc1.id = @objectid AND sc1.colid = @key AND sysconstraints.status <> 2115603";
+                    using (IDbCommand command = connection.CreateCommand())
+                    {
+                        command.CommandText = @"
+                            SELECT     
+                                sc1.name, sc1.colid, sc2.name AS ReferenceName, sc2.colid AS ReferenceColID 
+                            FROM         
+                                sysforeignkeys 
+                                    INNER JOIN
+    						            syscolumns AS sc1 ON sysforeignkeys.fkeyid = sc1.id AND sysforeignkeys.fkey = sc1.colid 
+                                    INNER JOIN
+    								    syscolumns AS sc2 ON sysforeignkeys.rkeyid = sc2.id AND sysforeignkeys.rkey = sc2.colid 
+                                    INNER JOIN 
+                                        sysconstraints on sysconstraints.constid = sysforeignkeys.constid 
+                            WHERE  
+                                sc1.id = @objectid AND sc1.colid = @key AND sysconstraints.status <> 2115603";
 
                             
-                    command.CommandType = CommandType.Text;
+                        command.CommandType = CommandType.Text;
 
-                    // PARAM: objectId
-                    IDbDataParameter param1 = command.CreateParameter();
-                    param1.ParameterName = "@objectid";
-                    param1.Value = f.ForeignKeyId;
-                    command.Parameters.Add(param1);
+                        // PARAM: objectId
+                        IDbDataParameter param1 = command.CreateParameter();
+                        param1.ParameterName = "@objectid";
+                        param1.Value = f.ForeignKeyId;
+                        command.Parameters.Add(param1);
 
-                    // PARAM: key
-                    IDbDataParameter param2 = command.CreateParameter();
-                    param2.ParameterName = "@key";
-                    param2.Value = f.ForeignKeyOrdinal;
-                    command.Parameters.Add(param2);
+                        // PARAM: key
+                        IDbDataParameter param2 = command.CreateParameter();
+                        param2.ParameterName = "@key";
+                        param2.Value = f.ForeignKeyOrdinal;
+                        command.Parameters.Add(param2);
 
-                    command.Connection = connection;
+                        command.Connection = connection;
 
-                    DataTable dt = new DataTable("REFERENCECOLS");
-                    dt.Load(command.ExecuteReader());
+                        DataTable dt = new DataTable("REFERENCECOLS");
+                        dt.Load(command.ExecuteReader());
 
-                    // Only the first row is used, and a key with no matching row adds no link.
-                    if (dt.Rows.Count != 0)
-                    {
-                        // For a parent, the local column is "name" and the remote column is
-                        // "ReferenceName". FetchChildTables passes them in the opposite order.
-                        ReferencedTableInfo rti = new ReferencedTableInfo(this, t, dt.Rows[0]["name"].ToString(), dt.Rows[0]["ReferenceName"].ToString());
-                        ParentTables.Add(rti);
+                        // Only the first row is used, and a key with no matching row adds no link.
+                        if (dt.Rows.Count != 0)
+                        {
+                            // For a parent, the local column is "name" and the remote column is
+                            // "ReferenceName". FetchChildTables passes them in the opposite order.
+                            ReferencedTableInfo rti = new ReferencedTableInfo(this, t, dt.Rows[0]["name"].ToString(), dt.Rows[0]["ReferenceName"].ToString());
+                            ParentTables.Add(rti);
+                        }
                     }
                 }
             }
@@ -379,11 +398,16 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                 _Log.Error(ex.Message, ex);
                 throw;
             }
+            finally
+            {
+                holder.ReleaseSession(session);
+            }
         }
 
         private void FetchChildTables()
         {
-            ISession session = ActiveRecordMediator.GetSessionFactoryHolder().CreateSession(typeof(ActiveRecordBase));
+            ISessionFactoryHolder holder = ActiveRecordMediator.GetSessionFactoryHolder();
+            ISession session = holder.CreateSession(typeof(ActiveRecordBase));
             IDbConnection connection = session.Connection;
 
             if (connection.State != ConnectionState.Open)
@@ -408,55 +432,57 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                     {
                         Table t = Find(f.ForeignKeyId);
 
-                        IDbCommand command = connection.CreateCommand();
-                        command.CommandText = @"
-                        SELECT 
-                            DISTINCT sc1.name, sc1.colid, sc2.name AS ReferenceName, sc2.colid AS ReferenceColID
-                        FROM 
-                            sysforeignkeys 
-                                INNER JOIN
-                                    syscolumns AS sc1 ON sysforeignkeys.fkeyid = sc1.id AND sysforeignkeys.fkey = sc1.colid 
-                                INNER JOIN
-                                    syscolumns AS sc2 ON sysforeignkeys.rkeyid = sc2.id AND sysforeignkeys.rkey = sc2.colid 
-								INNER JOIN 
-                                    sysconstraints on sysconstraints.constid = sysforeignkeys.constid 
-                        WHERE
-                            sc2.id = @objectid AND sc1.colid = @key AND sysconstraints.status <> 2069
-                        AND 
-                            sysforeignkeys.fkeyid=@fkeyid";
-
-
-                        command.CommandType = CommandType.Text;
-
-                        // PARAM: objectId
-                        IDbDataParameter param1 = command.CreateParameter();
-                        param1.ParameterName = "@objectid";
-                        param1.Value = f.ReferenceKeyId;
-                        command.Parameters.Add(param1);
-
-                        // PARAM: key
-                        IDbDataParameter param2 = command.CreateParameter();
-                        param2.ParameterName = "@key";
-                        param2.Value = f.ForeignKeyOrdinal;
-                        command.Parameters.Add(param2);
-
-                        // PARAM: Foreign Key Id
-                        IDbDataParameter param3 = command.CreateParameter();
-                        param3.ParameterName = "@fkeyid";
-                        param3.Value = f.ForeignKeyId;
-                        command.Parameters.Add(param3);
-
-                        command.Connection = connection;
-
-                        DataTable dt = new DataTable("REFERENCECOLS");
-                        dt.Load(command.ExecuteReader());
-
-                        if (dt.Rows.Count != 0)
+                        using (IDbCommand command = connection.CreateCommand())
                         {
-                            // The argument order is swapped relative to FetchParentTables: this
-                            // table's column is "ReferenceName" and the child's is "name".
-                            ReferencedTableInfo rti = new ReferencedTableInfo(this, t, dt.Rows[0]["ReferenceName"].ToString(), dt.Rows[0]["name"].ToString());
-                            ChildTables.Add(rti);
+                            command.CommandText = @"
+                            SELECT 
+                                DISTINCT sc1.name, sc1.colid, sc2.name AS ReferenceName, sc2.colid AS ReferenceColID
+                            FROM 
+                                sysforeignkeys 
+                                    INNER JOIN
+                                        syscolumns AS sc1 ON sysforeignkeys.fkeyid = sc1.id AND sysforeignkeys.fkey = sc1.colid 
+                                    INNER JOIN
+                                        syscolumns AS sc2 ON sysforeignkeys.rkeyid = sc2.id AND sysforeignkeys.rkey = sc2.colid 
+    								INNER JOIN 
+                                        sysconstraints on sysconstraints.constid = sysforeignkeys.constid 
+                            WHERE
+                                sc2.id = @objectid AND sc1.colid = @key AND sysconstraints.status <> 2069
+                            AND 
+                                sysforeignkeys.fkeyid=@fkeyid";
+
+
+                            command.CommandType = CommandType.Text;
+
+                            // PARAM: objectId
+                            IDbDataParameter param1 = command.CreateParameter();
+                            param1.ParameterName = "@objectid";
+                            param1.Value = f.ReferenceKeyId;
+                            command.Parameters.Add(param1);
+
+                            // PARAM: key
+                            IDbDataParameter param2 = command.CreateParameter();
+                            param2.ParameterName = "@key";
+                            param2.Value = f.ForeignKeyOrdinal;
+                            command.Parameters.Add(param2);
+
+                            // PARAM: Foreign Key Id
+                            IDbDataParameter param3 = command.CreateParameter();
+                            param3.ParameterName = "@fkeyid";
+                            param3.Value = f.ForeignKeyId;
+                            command.Parameters.Add(param3);
+
+                            command.Connection = connection;
+
+                            DataTable dt = new DataTable("REFERENCECOLS");
+                            dt.Load(command.ExecuteReader());
+
+                            if (dt.Rows.Count != 0)
+                            {
+                                // The argument order is swapped relative to FetchParentTables: this
+                                // table's column is "ReferenceName" and the child's is "name".
+                                ReferencedTableInfo rti = new ReferencedTableInfo(this, t, dt.Rows[0]["ReferenceName"].ToString(), dt.Rows[0]["name"].ToString());
+                                ChildTables.Add(rti);
+                            }
                         }
                     }
                 }
@@ -466,6 +492,10 @@ namespace Fenteto.GeneratorStudio.Library.Domain
             {
                 _Log.Error(ex.Message, ex);
                 throw;
+            }
+            finally
+            {
+                holder.ReleaseSession(session);
             }
         }
     }
