@@ -409,7 +409,8 @@ namespace Fenteto.GeneratorStudio.UI
 				}
 
 				// Checked is set while the node is not yet in the tree, so no check events run for
-				// it.
+				// it. A project with All Selected marks every table active, as checking its node does.
+				table.Settings.Active |= _Project.AllSelected;
 				master.Checked = table.Settings.Active;
 				projectTreeView.Nodes[0].Nodes.Add(master);
 			}
@@ -423,9 +424,11 @@ namespace Fenteto.GeneratorStudio.UI
 				(informationPanel.Controls[0] as ProjectInfoControl).Populate(_Project);
 			}
 
-			// If this raises AfterCheck, the handler copies the root's state to every table node
-			// and clears Saved. LoadProject and SaveProject set Saved back to true afterwards.
+			// Set without AfterCheck, whose handler would copy the root's state over every table's
+			// own.
+			projectTreeView.AfterCheck -= tvwMain_AfterCheck;
 			projectTreeView.Nodes[0].Checked = _Project.AllSelected;
+			projectTreeView.AfterCheck += tvwMain_AfterCheck;
 
 			mainProgressBar.Visible = false;
 			statusToolStripLabel.Text = "Ready.";
@@ -579,17 +582,16 @@ namespace Fenteto.GeneratorStudio.UI
 					return;
 				}	
 			}
-			// From this point until a connection is confirmed and built, there is no current
-			// project.
-			_Project = null;
-
 			SQLConnectionDialog dlgLogon = new SQLConnectionDialog();
 
 			// Only load if the user presses Ok
 			// Use SQL specific connection dialog box
 			if (dlgLogon.ShowDialog() == DialogResult.OK)
 			{
-				
+				// From this point until a connection is confirmed and built, there is no current
+				// project.
+				_Project = null;
+
 				try
 				{
 					SetStatus("Retrieving database information...");
@@ -608,6 +610,18 @@ namespace Fenteto.GeneratorStudio.UI
 					_Project.Initialise();
 
 					PopulateInformation();
+				}
+				catch (Exception ex)
+				{
+					// The tree is emptied and disabled, as before any project, instead of showing one
+					// that is gone.
+					_Log.Error(ex.Message, ex);
+					_Project = null;
+					projectTreeView.Nodes[0].Nodes.Clear();
+					projectTreeView.Enabled = false;
+					informationPanel.Controls.Clear();
+					MessageBox.Show(this, ex.Message, "Fenteto Generator Studio", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return;
 				}
 				finally
 				{
@@ -681,6 +695,9 @@ namespace Fenteto.GeneratorStudio.UI
                     return;
                 }
 
+                // RunWorkerCompleted enables both again.
+                generateToolStripMenuItem.Enabled = false;
+                openToolStripMenuItem.Enabled = false;
                 generateBackgrounWorkerThread.RunWorkerAsync(generateAll);
             }
         }
@@ -724,14 +741,23 @@ namespace Fenteto.GeneratorStudio.UI
 			}
 			catch (Exception ex)
 			{
+				// Rethrown so that RunWorkerCompleted gets it in e.Error.
 				_Log.Error(ex.Message, ex);
+				throw;
 			}
 		}
 
 		private void generateBackgroundWorkerThread_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
 			Application.DoEvents();
-			MessageBox.Show(this, "Completed generating.", "Fenteto Generator Studio", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			if (e.Error != null)
+			{
+				MessageBox.Show(this, e.Error.Message, "Fenteto Generator Studio", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+			else
+			{
+				MessageBox.Show(this, "Completed generating.", "Fenteto Generator Studio", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			}
 			generateToolStripMenuItem.Enabled = true;
 			openToolStripMenuItem.Enabled = true;
 			mainProgressBar.Visible = false;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -101,6 +102,10 @@ namespace Fenteto.GeneratorStudio.Tests
                 Assert.Equal("Store", Tree(form).Nodes[0].Text);
                 Assert.True(project.AllSelected && Tree(form).Nodes[0].Checked);
                 Assert.Empty(project.TemplateFiles);
+
+                project.ProjectGenerateVersion = 250;
+                panel.Populate(project);
+                Assert.Equal(250, panel.UpdateItemObject().ProjectGenerateVersion);
             });
         }
 
@@ -147,6 +152,13 @@ namespace Fenteto.GeneratorStudio.Tests
                 Tree(form).Nodes[0].Checked = true;
                 Assert.True(((Project) Tree(form).Nodes[0].Tag).AllSelected);
                 Assert.All(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => Assert.True(n.Checked && ((Table) n.Tag).Settings.Active));
+
+                Node(form, "BigOrders").Checked = false;
+                Tree(form).SelectedNode = Tree(form).Nodes[0];
+                TestDatabase.Field<CheckBox>(Panel<ProjectInfoControl>(form), "allSelectedCheckBox").Checked = false;
+                Menu(form, "saveToolStripMenuItem").PerformClick();
+                Assert.False(Tree(form).Nodes[0].Checked || Node(form, "BigOrders").Checked);
+                Assert.True(Node(form, "Orders").Checked && ((Table) Node(form, "Orders").Tag).Settings.Active);
             });
         }
 
@@ -175,9 +187,11 @@ namespace Fenteto.GeneratorStudio.Tests
                 TestDatabase.Execute("CREATE TABLE [dbo].[LateArrivals] ([Id] int NOT NULL PRIMARY KEY)");
                 Assert.DoesNotContain(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "LateArrivals");
 
+                Tree(form).Nodes[0].Checked = true;
                 Menu(form, "refreshToolStripMenuItem").PerformClick();
 
                 Assert.Contains(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => n.Text == "LateArrivals");
+                Assert.All(Tree(form).Nodes[0].Nodes.Cast<TreeNode>(), n => Assert.True(n.Checked && ((Table) n.Tag).Settings.Active));
             });
         }
 
@@ -203,11 +217,24 @@ namespace Fenteto.GeneratorStudio.Tests
                 TestDatabase.AnswerDialogs(form, () =>
                 {
                     generate.PerformClick();
+                    generate.PerformClick();
                     TestDatabase.Pump(() => completed);
                 }, (dialog, text) => completed = text == "Completed generating." && TestDatabase.Click(dialog, "OK"));
 
                 Assert.Equal(new[] { "Customers.cs" }, Directory.GetFiles(Path.Combine(folder, "Entity")).Select(Path.GetFileName).ToArray());
                 Assert.Equal("Ready.", TestDatabase.Field<ToolStripStatusLabel>(form, "statusToolStripLabel").Text);
+
+                Project project = (Project) Tree(form).Nodes[0].Tag;
+                project.TemplateFiles.Add(new TemplateFile { Title = "Moved", Path = Path.Combine(folder, "Moved.dgt") });
+                Panel<ProjectInfoControl>(form).Populate(project);
+                completed = false;
+                List<string> shown = TestDatabase.AnswerDialogs(form, () =>
+                {
+                    generate.PerformClick();
+                    TestDatabase.Pump(() => completed);
+                }, (dialog, text) => completed = TestDatabase.Click(dialog, "OK"));
+                Assert.Single(shown);
+                Assert.Contains("Moved.dgt", shown[0]);
             });
         }
 
@@ -216,6 +243,11 @@ namespace Fenteto.GeneratorStudio.Tests
         {
             WithWindow(SaveNewProject(), form =>
             {
+                TestDatabase.AnswerDialogs(form, Menu(form, "newToolStripMenuItem").PerformClick, (dialog, text) => TestDatabase.Click(dialog, "Cancel"));
+                Tree(form).SelectedNode = Node(form, "Orders");
+                Tree(form).SelectedNode = Tree(form).Nodes[0];
+                Assert.Equal("Shop", TestDatabase.Field<TextBox>(Panel<ProjectInfoControl>(form), "solutionNamespaceTextBox").Text);
+
                 string port = TestDatabase.ConnectionString.Split(',', ';')[1];
                 TestDatabase.AnswerDialogs(form, Menu(form, "newToolStripMenuItem").PerformClick, (dialog, text) =>
                 {

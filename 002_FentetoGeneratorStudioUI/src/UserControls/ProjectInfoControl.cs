@@ -60,7 +60,7 @@ namespace Fenteto.GeneratorStudio.UI.UserControls
             this.solutionNamespaceTextBox.Text = _ItemObject.SolutionNameSpace; 
             this.projectNamespaceTextBox.Text = _ItemObject.ProjectNameSpace; 
             // A value outside the control's Minimum and Maximum throws
-            // ArgumentOutOfRangeException. The designer leaves these at the defaults of 0 and 100.
+            // ArgumentOutOfRangeException. The designer sets them to the whole range of an int.
             this.projectGenerateVersionUpDown.Value = _ItemObject.ProjectGenerateVersion;
             this.allSelectedCheckBox.Checked = _ItemObject.AllSelected;
             this.connectionStringTextBox.Text = _ItemObject.ConnectionString;
@@ -346,6 +346,16 @@ namespace Fenteto.GeneratorStudio.UI.UserControls
             // projectGenerateVersionUpDown
             // 
             this.projectGenerateVersionUpDown.Location = new System.Drawing.Point(158, 74);
+            this.projectGenerateVersionUpDown.Maximum = new decimal(new int[] {
+            2147483647,
+            0,
+            0,
+            0});
+            this.projectGenerateVersionUpDown.Minimum = new decimal(new int[] {
+            -2147483648,
+            0,
+            0,
+            -2147483648});
             this.projectGenerateVersionUpDown.Name = "projectGenerateVersionUpDown";
             this.projectGenerateVersionUpDown.Size = new System.Drawing.Size(120, 21);
             this.projectGenerateVersionUpDown.TabIndex = 2;

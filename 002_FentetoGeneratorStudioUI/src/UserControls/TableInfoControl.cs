@@ -80,8 +80,8 @@ namespace Fenteto.GeneratorStudio.UI.UserControls
             }
             else
             {
-                // hh is a 12-hour hour, and this format has no AM/PM marker.
-                this.txtGenDate.Text = _ItemObject.Settings.LastGenerateDate.ToString("dd MMM yyyy hh:mm:ss"); 
+                // HH is a 24-hour hour.
+                this.txtGenDate.Text = _ItemObject.Settings.LastGenerateDate.ToString("dd MMM yyyy HH:mm:ss"); 
             }
             this.txtGenVersion.Text = _ItemObject.Settings.LastGenerateVersion.ToString("0");
             
