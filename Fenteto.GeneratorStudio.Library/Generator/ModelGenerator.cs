@@ -86,7 +86,7 @@ namespace Fenteto.GeneratorStudio.Library.Generator
 
 			foreach (TemplateFile template in _project.TemplateFiles)
 			{
-				currentTable++;
+				currentTemplate++;
 
 				string fileName = template.Title + ".dgt";
 				// Looked up by file name only through the search paths, so the first folder
@@ -95,7 +95,7 @@ namespace Fenteto.GeneratorStudio.Library.Generator
 
 				foreach (Table table in _project.Tables)
 				{
-					currentTemplate++;
+					currentTable++;
 					currentTask++;
 
 					if (table.Settings.Active)
