@@ -235,13 +235,13 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                     foreach (DataRow row in dt.Rows)
                     {
                         // A null cell becomes an empty string and matches no column.
-                        string foreignName = ((row["COLUMN_NAME"].ToString() == String.Empty) ? "" : (row["COLUMN_NAME"].ToString()));
+                        string columnName = row["COLUMN_NAME"].ToString();
 
                         // Reading Columns here is safe only because _Columns is already set when this
                         // method runs.
                         foreach(Column thisCol in Columns)
                         {
-                            if (thisCol.Name.Equals(foreignName))
+                            if (thisCol.Name.Equals(columnName))
                             {
                                 thisCol.IsPrimaryKey = true;
                                 thisCol.IsCompositePrimaryKeyMember = composite;
@@ -304,7 +304,7 @@ namespace Fenteto.GeneratorStudio.Library.Domain
                     // key aren't told apart.
                     foreach (DataRow row in dt.Rows)
                     {
-                        string foreignName = ((row["COLUMN_NAME"].ToString() == String.Empty) ? "" : (row["COLUMN_NAME"].ToString()));
+                        string foreignName = row["COLUMN_NAME"].ToString();
 
                         foreach (Column thisCol in Columns)
                         {
