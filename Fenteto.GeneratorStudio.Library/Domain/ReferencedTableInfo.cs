@@ -19,15 +19,15 @@ namespace Fenteto.GeneratorStudio.Library.Domain
         /// Columns are looked up by name and table name in their own session; FindFirst yields null
         /// if nothing matches, which makes DescriptiveName throw.
         /// </summary>
-        public ReferencedTableInfo(Table table, Table ReferencedTable, string columnName, string ReferencedColumnName)
+        public ReferencedTableInfo(Table table, Table referencedTable, string columnName, string referencedColumnName)
         {
             _Table = table;
-            _ReferencedTable = ReferencedTable;
+            _ReferencedTable = referencedTable;
 
             using (new SessionScope())
             {
                 _Column = Column.FindFirst(NHibernate.Criterion.Restrictions.Eq("Name", columnName), NHibernate.Criterion.Restrictions.Eq("TableName", table.Name));
-                _ReferencedColumn = Column.FindFirst(NHibernate.Criterion.Restrictions.Eq("Name", ReferencedColumnName), NHibernate.Criterion.Restrictions.Eq("TableName", ReferencedTable.Name));
+                _ReferencedColumn = Column.FindFirst(NHibernate.Criterion.Restrictions.Eq("Name", referencedColumnName), NHibernate.Criterion.Restrictions.Eq("TableName", referencedTable.Name));
             }
         }
 
