@@ -72,9 +72,8 @@ namespace Fenteto.GeneratorStudio.UI.UserControls
             this.txtIsView.Text = _ItemObject.IsView ? "True" : "False";
             this.groupBox1.Text = _ItemObject.IsView ? "View Information" : "Table Information";
 
-            // DateTime(1, 1, 1) equals DateTime.MinValue, the default for an unset date, and is
-            // shown as "Never".
-            if (_ItemObject.Settings.LastGenerateDate == new DateTime(1, 1, 1))
+            // DateTime.MinValue, the default for an unset date, is shown as "Never".
+            if (_ItemObject.Settings.LastGenerateDate == DateTime.MinValue)
             {
                 this.txtGenDate.Text = "Never";
             }
