@@ -32,7 +32,7 @@ namespace Fenteto.GeneratorStudio.UI
 		private System.Windows.Forms.OpenFileDialog projectOpenFileDialog;
 		private System.Windows.Forms.SaveFileDialog projectSaveFileDialog;
 		private System.Windows.Forms.ToolStripMenuItem generateToolStripMenuItem;
-		private System.ComponentModel.BackgroundWorker generateBackgrounWorkerThread;
+		private System.ComponentModel.BackgroundWorker generateBackgroundWorkerThread;
 		private System.Windows.Forms.ToolStripMenuItem refreshToolStripMenuItem;
 		private System.Windows.Forms.Splitter mainSplitter;
 		private System.Windows.Forms.ToolStripMenuItem saveAsToolStripMenuItem;
@@ -85,7 +85,7 @@ namespace Fenteto.GeneratorStudio.UI
 			this.informationPanel = new System.Windows.Forms.Panel();
 			this.projectOpenFileDialog = new System.Windows.Forms.OpenFileDialog();
 			this.projectSaveFileDialog = new System.Windows.Forms.SaveFileDialog();
-			this.generateBackgrounWorkerThread = new System.ComponentModel.BackgroundWorker();
+			this.generateBackgroundWorkerThread = new System.ComponentModel.BackgroundWorker();
 			this.mainSplitter = new System.Windows.Forms.Splitter();
 			this.mainMenuStrip.SuspendLayout();
 			this.SuspendLayout();
@@ -282,11 +282,11 @@ namespace Fenteto.GeneratorStudio.UI
 			this.projectSaveFileDialog.Filter = "Generator Studio Files (*.dgs)|*.dgs";
 			this.projectSaveFileDialog.Tag = "Open Project ";
 			// 
-			// generateBackgrounWorkerThread
+			// generateBackgroundWorkerThread
 			// 
-			this.generateBackgrounWorkerThread.WorkerReportsProgress = true;
-			this.generateBackgrounWorkerThread.DoWork += new System.ComponentModel.DoWorkEventHandler(this.generateBackgroundWorkerThread_DoWork);
-			this.generateBackgrounWorkerThread.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.generateBackgroundWorkerThread_RunWorkerCompleted);
+			this.generateBackgroundWorkerThread.WorkerReportsProgress = true;
+			this.generateBackgroundWorkerThread.DoWork += new System.ComponentModel.DoWorkEventHandler(this.generateBackgroundWorkerThread_DoWork);
+			this.generateBackgroundWorkerThread.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.generateBackgroundWorkerThread_RunWorkerCompleted);
 			// 
 			// mainSplitter
 			// 
@@ -698,7 +698,7 @@ namespace Fenteto.GeneratorStudio.UI
                 // RunWorkerCompleted enables both again.
                 generateToolStripMenuItem.Enabled = false;
                 openToolStripMenuItem.Enabled = false;
-                generateBackgrounWorkerThread.RunWorkerAsync(generateAll);
+                generateBackgroundWorkerThread.RunWorkerAsync(generateAll);
             }
         }
 
