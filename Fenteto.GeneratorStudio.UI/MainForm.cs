@@ -382,7 +382,6 @@ namespace Fenteto.GeneratorStudio.UI
 		
 		private void PopulateInformation()
 		{
-			TreeNode master;
 			TreeNode node;
 
 			projectTreeView.Nodes[0].Nodes.Clear();
@@ -400,19 +399,18 @@ namespace Fenteto.GeneratorStudio.UI
 				node = new TreeNode(table.Name);
                 // Handlers tell table nodes from the project node by the Tag's type.
                 node.Tag = table;
-				master = node;
 
 				if (table.IsView)
 				{
-					master.ImageIndex = 2;
-					master.SelectedImageIndex = 2;
+					node.ImageIndex = 2;
+					node.SelectedImageIndex = 2;
 				}
 
 				// Checked is set while the node is not yet in the tree, so no check events run for
 				// it. A project with All Selected marks every table active, as checking its node does.
 				table.Settings.Active |= _Project.AllSelected;
-				master.Checked = table.Settings.Active;
-				projectTreeView.Nodes[0].Nodes.Add(master);
+				node.Checked = table.Settings.Active;
+				projectTreeView.Nodes[0].Nodes.Add(node);
 			}
 
 			projectTreeView.Nodes[0].Text = _Project.SolutionNameSpace;
